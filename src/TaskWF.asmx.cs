@@ -49,7 +49,7 @@ namespace ListeTacheWF
                         //The id of the workflow
                         WorkflowId = Guid.Parse(workFlow.Id),
 
-                        Culture = new CultureInfo("en-En"),
+                        Culture = new CultureInfo("en-US"),
                         
                     };
 
@@ -84,7 +84,7 @@ namespace ListeTacheWF
                     //The id of the workflow
                     WorkflowId = Guid.Parse(workFlow.Id),
 
-                    Culture = new CultureInfo("en-En"),
+                    Culture = new CultureInfo("en-US"),
 
                     DownloadType = DownloadType.PdfAndAnnotations
 
