@@ -18,6 +18,7 @@ namespace ListeTacheWF
     [System.ComponentModel.ToolboxItem(false)]
     public class TaskWF : System.Web.Services.WebService
     {
+        [WebMethod]
         public String GetTasksDoc(Int32 docId)
         {
             var connection = DemoFacture.Docuware.Connect();
@@ -62,6 +63,7 @@ namespace ListeTacheWF
             }
             return null;
         }
+        [WebMethod]
         public List<String> GetTasksWF() {
 
             var connection = DemoFacture.Docuware.Connect();
