@@ -1,6 +1,5 @@
 using DemoFacture;
 using DocuWare.Platform.ServerClient;
-using ListeTacheWF;
 using System;
 using System.IO;
 using System.Linq;
