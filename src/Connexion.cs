@@ -147,13 +147,13 @@ namespace DemoFacture
                         {
                             DateTime current = step.StepDate;
                             TimeSpan span = current - start;
-                            end = current + span;
+                            end = current;
                             var user = ((DecisionHistoryStep)step.Info.Item).UserName;
                            historyDoc.Fields = new List<DocumentIndexField>();
                             historyDoc.Fields.Add(DocumentIndexField.Create("IDDOC", docId));
                             historyDoc.Fields.Add(DocumentIndexField.Create("NOM_DE_LA_TACHE", step.ActivityName));
                             historyDoc.Fields.Add(DocumentIndexField.Create("VALIDEUR", user));
-                            historyDoc.Fields.Add(DocumentIndexField.Create("DATE_DE_DEBUT", current));
+                            historyDoc.Fields.Add(DocumentIndexField.Create("DATE_DE_DEBUT", start));
                             historyDoc.Fields.Add(DocumentIndexField.Create("DATE_DE_FIN", end));
                             historyDoc.Fields.Add(DocumentIndexField.Create("DUREE", span.ToString()));
                             historyDoc.Fields.Add(DocumentIndexField.Create("WF_INSTANCEHISTORY_ID", history.InstanceHistory[i].Id));

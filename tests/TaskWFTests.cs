@@ -29,10 +29,10 @@ namespace ListeTacheWF.Tests
 
             var records = Cabinet("historique").Documents;
             Assert.Equal(3, records.Count);
-            Assert.Equal(new object[] { 1, "Approve", "alice", new DateTime(2026, 1, 5, 10, 0, 0), new DateTime(2026, 1, 5, 11, 0, 0), "01:00:00" },
+            Assert.Equal(new object[] { 1, "Approve", "alice", new DateTime(2026, 1, 5, 9, 0, 0), new DateTime(2026, 1, 5, 10, 0, 0), "01:00:00" },
                 new[] { "IDDOC", "NOM_DE_LA_TACHE", "VALIDEUR", "DATE_DE_DEBUT", "DATE_DE_FIN", "DUREE" }.Select(n => Field(records[0], n)));
-            Assert.Equal(new object[] { "Sign", "bob", new DateTime(2026, 1, 5, 14, 30, 0), "02:00:00" },
-                new[] { "NOM_DE_LA_TACHE", "VALIDEUR", "DATE_DE_FIN", "DUREE" }.Select(n => Field(records[1], n)));
+            Assert.Equal(new object[] { "Sign", "bob", new DateTime(2026, 1, 5, 10, 30, 0), new DateTime(2026, 1, 5, 12, 30, 0), "02:00:00" },
+                new[] { "NOM_DE_LA_TACHE", "VALIDEUR", "DATE_DE_DEBUT", "DATE_DE_FIN", "DUREE" }.Select(n => Field(records[1], n)));
             Assert.Equal(new object[] { "Validation", new DateTime(2026, 1, 5, 12, 30, 0), "03:30:00", "a1b2c3d4-e5f6-4a7b-8c9d-0e1f2a3b4c5d" },
                 new[] { "WFNAME", "DATE_DE_FIN", "DUREE", "WF_INSTANCEHISTORY_ID" }.Select(n => Field(records[2], n)));
         }
