@@ -31,12 +31,10 @@ namespace DemoFacture
             {
                
                    
-                    var serviceConnection = ServiceConnection.Create(new Uri(WebConfigurationManager.AppSettings["PlateformDW"]),
+                    return ServiceConnection.Create(new Uri(WebConfigurationManager.AppSettings["PlateformDW"]),
                     WebConfigurationManager.AppSettings["Login"],
                     Encoding.UTF8.GetString(Convert.FromBase64String(WebConfigurationManager.AppSettings["Mdp"]))
                     );
-                
-                    return serviceConnection;
                 
             }
             catch (Exception)
@@ -65,9 +63,7 @@ namespace DemoFacture
             };
 
 
-            var result = dialog.Query.PostToDialogExpressionRelationForDocumentsQueryResult(criteria);
-
-            return result;
+            return dialog.Query.PostToDialogExpressionRelationForDocumentsQueryResult(criteria);
         }
         public static FileDownloadResult DownloadDocumentContent(
    this Document document)
@@ -102,7 +98,6 @@ namespace DemoFacture
             string closedBracket = @"(?<!\\)[)]";
             string quote = @"(?<!\\)[\""]";
             Regex regex = new Regex(openedBracket);
-            MatchCollection ms = regex.Matches(searchCriteria);
             searchCriteria = regex.Replace(searchCriteria, @"\(");
             regex = new Regex(closedBracket);
             searchCriteria = regex.Replace(searchCriteria, @"\)");
@@ -136,7 +131,6 @@ namespace DemoFacture
                 {
                     var steps = history.InstanceHistory[i].GetInstanceHistoryFromSelfRelation().HistorySteps;
                     var start = steps[0].StepDate;
-                    DateTime end;
                     var finish = start;
                     foreach (var step in steps)
                     {
@@ -147,17 +141,16 @@ namespace DemoFacture
                         {
                             DateTime current = step.StepDate;
                             TimeSpan span = current - start;
-                            end = current;
                             var user = ((DecisionHistoryStep)step.Info.Item).UserName;
                            historyDoc.Fields = new List<DocumentIndexField>();
                             historyDoc.Fields.Add(DocumentIndexField.Create("IDDOC", docId));
                             historyDoc.Fields.Add(DocumentIndexField.Create("NOM_DE_LA_TACHE", step.ActivityName));
                             historyDoc.Fields.Add(DocumentIndexField.Create("VALIDEUR", user));
                             historyDoc.Fields.Add(DocumentIndexField.Create("DATE_DE_DEBUT", start));
-                            historyDoc.Fields.Add(DocumentIndexField.Create("DATE_DE_FIN", end));
+                            historyDoc.Fields.Add(DocumentIndexField.Create("DATE_DE_FIN", current));
                             historyDoc.Fields.Add(DocumentIndexField.Create("DUREE", span.ToString()));
                             historyDoc.Fields.Add(DocumentIndexField.Create("WF_INSTANCEHISTORY_ID", history.InstanceHistory[i].Id));
-                            var result = fileCabinet.PostToDocumentsRelationForDocument(historyDoc);
+                            fileCabinet.PostToDocumentsRelationForDocument(historyDoc);
                             start = current;
                             totalSpan = totalSpan.Add(span);
                         }
@@ -178,7 +171,7 @@ namespace DemoFacture
                     historyDoc.Fields.Add(DocumentIndexField.Create("DATE_DE_FIN", finish));
                     historyDoc.Fields.Add(DocumentIndexField.Create("DUREE", totalSpan.ToString()));
                     historyDoc.Fields.Add(DocumentIndexField.Create("WF_INSTANCEHISTORY_ID", history.InstanceHistory[i].Id));
-                    var res = fileCabinet.PostToDocumentsRelationForDocument(historyDoc);
+                    fileCabinet.PostToDocumentsRelationForDocument(historyDoc);
                 }
             }
 
