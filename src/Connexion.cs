@@ -181,15 +181,15 @@ namespace DemoFacture
     }
     class DateOnly
     {
-        private int v1;
-        private int v2;
-        private int v3;
+        private int year;
+        private int month;
+        private int day;
 
-        public DateOnly(int v1, int v2, int v3)
+        public DateOnly(int year, int month, int day)
         {
-            this.v1 = v1;
-            this.v2 = v2;
-            this.v3 = v3;
+            this.year = year;
+            this.month = month;
+            this.day = day;
         }
     }
 }
